@@ -22,6 +22,11 @@ namespace ObtaLor {
         String postProcessFile = "";
         String postProcessCommand = "";
 
+        [STAThread]
+        static void Main() {
+            Application.Run(new ObtaLor());
+        }
+
         public ObtaLor() {
             this.InitializeComponent();
             this.radProgressBar1.ShowProgressIndicators = true;
@@ -41,9 +46,9 @@ namespace ObtaLor {
         private void backgroundWorker(object sender, DoWorkEventArgs e) {
 
             unpackCommandline();
-            preDownload();
 
             if (called == true) {
+                preDownload();
 
                 SetLabel(line1, "در حال بستن " + processToEnd);
                 System.Threading.Thread.Sleep(1000);
@@ -219,6 +224,11 @@ namespace ObtaLor {
             DirectoryInfo[] D = dirB.GetDirectories();
             foreach (DirectoryInfo d in D) { d.Delete(true); }
         }
+    }
+
+    class ByteArgs {
+        public int downloaded;
+        public int total;
     }
 
     class webdata {
