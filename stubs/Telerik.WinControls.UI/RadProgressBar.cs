@@ -9,10 +9,6 @@ namespace Telerik.WinControls.UI {
     public class RadProgressBar : Control, ISupportInitialize {
         int value1;
 
-        public RadProgressBar() {
-            this.DoubleBuffered = true;
-        }
-
         // Set from the download's worker thread: it only stores the value, as a repaint asked
         // from that thread throws inside Mono's X11 driver.
         public int Maximum { get; set; }
