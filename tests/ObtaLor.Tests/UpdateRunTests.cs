@@ -20,8 +20,7 @@ public class UpdateRunTests : IDisposable
     public UpdateRunTests()
     {
         dest = Path.Combine(root, "dest") + "/";
-        Directory.CreateDirectory(dest + "data");
-        Directory.CreateDirectory(dest + "ObtaLor");
+        Directory.CreateDirectory(dest);
     }
 
     public void Dispose() => Directory.Delete(root, true);
@@ -38,6 +37,8 @@ public class UpdateRunTests : IDisposable
     [Fact]
     public void UpdateClosesTheProgramDownloadsBacksUpInstallsAndCleansUp()
     {
+        Directory.CreateDirectory(dest + "data");
+        Directory.CreateDirectory(dest + "ObtaLor");
         File.WriteAllText(dest + "Fiscal.dll", "old fiscal");
         File.WriteAllText(dest + "data/config.txt", "old config");
         File.WriteAllText(dest + "ObtaLor/ObtaLor.exe", "old updater");
