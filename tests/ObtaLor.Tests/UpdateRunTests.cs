@@ -75,13 +75,16 @@ public class UpdateRunTests : IDisposable
     }
 
     [Fact]
-    public void FailedDownloadLeavesFilesAndRestartsWithoutUpdatedFlags()
+    public void FailedDownloadLeavesFilesAndBackupAndRestartsWithoutUpdatedFlags()
     {
         File.WriteAllText(dest + "Fiscal.dll", "old fiscal");
+        Directory.CreateDirectory(dest + "backup");
+        File.WriteAllText(dest + "backup/Fiscal.dll", "older fiscal");
 
         string args = RunWithPostProcess("http://127.0.0.1:" + FreePort() + "/update.zip");
 
         Assert.Equal("old fiscal", File.ReadAllText(dest + "Fiscal.dll"));
+        Assert.Equal("older fiscal", File.ReadAllText(dest + "backup/Fiscal.dll"));
         Assert.Contains("/first", args);
         Assert.DoesNotContain("Updated", args);
     }

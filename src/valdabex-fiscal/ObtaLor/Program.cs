@@ -62,18 +62,22 @@ namespace ObtaLor {
 
                 webdata.bytesDownloaded += Bytesdownloaded;
 
-                webdata.downloadFromWeb(URL, downloadFile, tempDownloadFolder);
-
-                SetLabel(line1, "در حال استخراج فایل فشرده ...");
-                System.Threading.Thread.Sleep(1000);
-                unZip(tempDownloadFolder + downloadFile, tempDownloadFolder);
-                SetLabel(line1, "در حال پشتیبان گیری از فایل ها ...");
-                System.Threading.Thread.Sleep(1000);
-                emptyDirectory(backupFolder); 
-                backupFiles(tempDownloadFolder, destinationFolder, backupFolder);
-                SetLabel(line1, "در حال انتقال فایل ها ...");
-                System.Threading.Thread.Sleep(1000);
-                moveFiles(tempDownloadFolder, destinationFolder);
+                if (webdata.downloadFromWeb(URL, downloadFile, tempDownloadFolder) == true) {
+                    SetLabel(line1, "در حال استخراج فایل فشرده ...");
+                    System.Threading.Thread.Sleep(1000);
+                    unZip(tempDownloadFolder + downloadFile, tempDownloadFolder);
+                    SetLabel(line1, "در حال پشتیبان گیری از فایل ها ...");
+                    System.Threading.Thread.Sleep(1000);
+                    emptyDirectory(backupFolder); 
+                    backupFiles(tempDownloadFolder, destinationFolder, backupFolder);
+                    SetLabel(line1, "در حال انتقال فایل ها ...");
+                    System.Threading.Thread.Sleep(1000);
+                    moveFiles(tempDownloadFolder, destinationFolder);
+                }
+                else {
+                    SetLabel(line1, "خطا در دریافت نسخه جدید");
+                    System.Threading.Thread.Sleep(1000);
+                }
                 SetLabel(line1, "در حال حذف فایل های موقت ...");
                 System.Threading.Thread.Sleep(1000);
                 wrapUp();
