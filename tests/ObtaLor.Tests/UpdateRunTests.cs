@@ -42,6 +42,7 @@ public class UpdateRunTests : IDisposable
         File.WriteAllText(dest + "Fiscal.dll", "old fiscal");
         File.WriteAllText(dest + "data/config.txt", "old config");
         File.WriteAllText(dest + "ObtaLor/ObtaLor.exe", "old updater");
+        File.WriteAllText(dest + "ObtaLor/ObtaLor.exe.Updated", "left by the last update");
         Directory.CreateDirectory(dest + "backup");
         File.WriteAllText(dest + "backup/stale.txt", "stale");
         File.Copy("/bin/sleep", dest + "ValdabexFiscal");

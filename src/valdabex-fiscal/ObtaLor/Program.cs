@@ -190,7 +190,7 @@ namespace ObtaLor {
             }
             else {
                 foreach (FileInfo file in files) {
-                    File.Copy(TempDlFolder + file.Name, DstFolder + file.Name + ".Updated");
+                    File.Copy(TempDlFolder + file.Name, DstFolder + file.Name + ".Updated", true);
                     updaterUpdated = true;
                 }
             }
