@@ -4,7 +4,6 @@ namespace ObtaLor {
     using System.Globalization;
     using System.IO;
     using System.Net;
-    using System.Threading;
     using System.ComponentModel;
     using System.Windows.Forms;
     using Ionic.Zip;
@@ -238,26 +237,7 @@ namespace ObtaLor {
     class webdata {
         public delegate void BytesDownloadedEventHandler(ByteArgs e);
 
-        private static BytesDownloadedEventHandler bytesDownloadedE;
-
-        public static event BytesDownloadedEventHandler bytesDownloaded {
-            add {
-                BytesDownloadedEventHandler bytesDownloadedHandler_old = bytesDownloadedE;
-                BytesDownloadedEventHandler bytesDownloadedHandler_new;
-                do {
-                    bytesDownloadedHandler_new = bytesDownloadedHandler_old;
-                    bytesDownloadedHandler_old = Interlocked.CompareExchange<BytesDownloadedEventHandler>(ref bytesDownloadedE, (BytesDownloadedEventHandler)Delegate.Combine(bytesDownloadedHandler_new, value), bytesDownloadedHandler_new);
-                } while (bytesDownloadedHandler_old != bytesDownloadedHandler_new);
-            }
-            remove {
-                BytesDownloadedEventHandler bytesDownloadedHandler_old = bytesDownloadedE;
-                BytesDownloadedEventHandler bytesDownloadedHandler_new;
-                do {
-                    bytesDownloadedHandler_new = bytesDownloadedHandler_old;
-                    bytesDownloadedHandler_old = Interlocked.CompareExchange<BytesDownloadedEventHandler>(ref bytesDownloadedE, (BytesDownloadedEventHandler)Delegate.Remove(bytesDownloadedHandler_new, value), bytesDownloadedHandler_new);
-                } while (bytesDownloadedHandler_old != bytesDownloadedHandler_new);
-            }
-        }
+        public static event BytesDownloadedEventHandler bytesDownloaded;
 
         public static bool downloadFromWeb(String URL, String file, String targetFolder) {
             try {
@@ -276,7 +256,7 @@ namespace ObtaLor {
                     ByteArgs evtArgs = new ByteArgs();
                     evtArgs.downloaded = 0;
                     evtArgs.total = entireSize;
-                    if (bytesDownloadedE != null) bytesDownloadedE(evtArgs);
+                    if (bytesDownloaded != null) bytesDownloaded(evtArgs);
 
                     MemoryStream memoryStream = new MemoryStream();
 
@@ -285,7 +265,7 @@ namespace ObtaLor {
                         if (intBytesRead == 0) {
                             evtArgs.total = entireSize;
                             evtArgs.downloaded = entireSize;
-                            if (bytesDownloadedE != null) bytesDownloadedE(evtArgs);
+                            if (bytesDownloaded != null) bytesDownloaded(evtArgs);
                             break;
                         }
 
@@ -293,7 +273,7 @@ namespace ObtaLor {
 
                         evtArgs.downloaded = intBytesRead;
                         evtArgs.total = entireSize;
-                        if (bytesDownloadedE != null) bytesDownloadedE(evtArgs);                        
+                        if (bytesDownloaded != null) bytesDownloaded(evtArgs);                        
                     }
                     newFileData = memoryStream.ToArray();
 
