@@ -249,7 +249,7 @@ namespace ObtaLor {
                     Stream responseStream = webResponse.GetResponseStream();
 
                     byte[] bBuffer = new byte[1024];
-                    int intTotalBytesRead = 0, intBytesRead;
+                    int intBytesRead;
 
                     int entireSize = (int)webResponse.ContentLength;
 
